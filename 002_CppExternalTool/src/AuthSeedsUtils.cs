@@ -216,8 +216,38 @@ public class AuthSeedsUtils
         return false;
     }
 
+    /// <summary>
+    /// Revokes the stored refresh token at the auth server and clears the stored tokens; false
+    /// when the server does not accept the request.
+    /// </summary>
     public bool RevokeToken()
     {
-        return false;
+        try
+        {
+            LOGOUT(LogType.DEBUG, "Begin token revoke");
+            NameValueCollection revokeArgs = HttpUtility.ParseQueryString(String.Empty);
+            revokeArgs.Add("token", CommonFunction.GetTokens().Refresh_token);
+            revokeArgs.Add("client_id", _clientId);
+
+            WebRequest request = WebRequest.Create(_authBaseUri + "revoke");
+            LOGOUT(LogType.DEBUG, " url: " + request.RequestUri.ToString());
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
+            var postData = Encoding.UTF8.GetBytes(revokeArgs.ToString());
+            using (Stream requestStream = request.GetRequestStream())
+            {
+                requestStream.Write(postData, 0, postData.Length);
+            }
+            request.GetResponse().Close();
+            LOGOUT(LogType.DEBUG, "End token revoke");
+
+            CommonFunction.ClearTokens();
+            return true;
+        }
+        catch (Exception exception)
+        {
+            LOGOUT(LogType.WARNING, "Unable to revoke token: " + exception.ToString());
+            return false;
+        }
     }
 }

@@ -80,7 +80,7 @@ namespace CppExternalTool
         /// </summary>
         private int m_SignoutErrorCode = -1;
         /// <summary>
-        /// Sign-in processing in the navigation handlers runs only for NO_SIGN and WAKEUP_SIGN_IN,
+        /// Sign-in processing in the navigation handlers runs only for SIGN_IN and WAKEUP_SIGN_IN,
         /// and sign-out processing only for SIGN_OUT.
         /// </summary>
         private SignType m_SignType = SignType.WAKEUP_SIGN_IN;
@@ -208,7 +208,7 @@ namespace CppExternalTool
                         }
                         else
                         {
-                            MyDebugLogListener.LOGOUT(LogType.ERROR, $"Unknown product name: {product_name ?? "(null)"}");
+                            MyDebugLogListener.LOGOUT(LogType.ERROR, $"Unknown product name: {rk_os_ver.GetValue("ProductName") ?? "(null)"}");
                         }
                     }
                     else
@@ -567,7 +567,7 @@ namespace CppExternalTool
             MyDebugLogListener.LOGOUT(LogType.DEBUG, "Navigating to " + (url.Contains("?") ? url.Substring(0, url.IndexOf('?')) : url));
             try
             {
-                if ((SignType.NO_SIGN == m_SignType) || (SignType.WAKEUP_SIGN_IN == m_SignType))
+                if ((SignType.SIGN_IN == m_SignType) || (SignType.WAKEUP_SIGN_IN == m_SignType))
                 {
                     if (m_authSeedsUtil != null && m_authSeedsUtil.IsRedirectUri(e.Uri))
                     {
@@ -641,7 +641,7 @@ namespace CppExternalTool
             bool isRegistSucceeded = false;
             try
             {
-                if ((SignType.NO_SIGN == m_SignType) || (SignType.WAKEUP_SIGN_IN == m_SignType))
+                if ((SignType.SIGN_IN == m_SignType) || (SignType.WAKEUP_SIGN_IN == m_SignType))
                 {
                     if (m_SigninExecStatus == false)
                     {
