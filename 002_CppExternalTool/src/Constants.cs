@@ -77,7 +77,8 @@ namespace CppExternalTool {
         public const string MDCIM_USERPROF_API_RESP = "user_id";
         public const string MDCIM_SIGNOUT_REDIRECT_WORD = "redirect_uri";
         public const string MDCIM_SIGNOUT_ERRORCODE_WORD = "error_code";
-        public const string MDCIM_SIGNOUT_CODE_WORD = "code";
+        // Not a part of MDCIM_SIGNOUT_ERRORCODE_WORD: UrlSubstring finds a word anywhere in the URL.
+        public const string MDCIM_SIGNOUT_CODE_WORD = "result_code";
 
         public static readonly List<RedirectSigninErrorInfo> GetSigninErrorInfo = new List<RedirectSigninErrorInfo>() {
             new RedirectSigninErrorInfo() { Number = "100104", Message = "Sign-in was canceled by the user." },

@@ -564,8 +564,8 @@ namespace CppExternalTool.GDPR
         public static void ProceedAfterSignin()
         {
             // IsFirstSignin returns true only while the flag is still unset or "True", so the
-            // negation sends the first sign-in to the "AtFirst" path.
-            if (!IsFirstSignin())
+            // first sign-in takes the "AtFirst" path.
+            if (IsFirstSignin())
             {
                 // 初回サインイン
                 ProceedAfterSigninAtFirst();
