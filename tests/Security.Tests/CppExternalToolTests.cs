@@ -13,6 +13,9 @@ using CppExternalTool.GDPR;
 using Microsoft.Win32;
 using Xunit;
 
+// The log listener and the registry are shared by the whole process.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Security.Tests
 {
     // Every test here reads or writes the consent key, so they run one after the other.
