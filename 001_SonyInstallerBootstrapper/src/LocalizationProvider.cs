@@ -46,20 +46,20 @@ namespace Sony.InstallerBootstrapper
 
         public static Stream GetEulaRtf()
         {
-            return GetAsset("EULA." + UILanguage + ".rtf") ?? GetAsset("EULA.en.rtf");
+            return GetEula(".rtf");
         }
 
         public static Stream GetEulaPdf()
         {
-            return GetAsset("EULA." + UILanguage + ".pdf") ?? GetAsset("EULA.en.pdf");
+            return GetEula(".pdf");
         }
 
-        private static string UILanguage
+        /// <summary>
+        /// The EULA for the UI language, the English one where there is none.
+        /// </summary>
+        private static Stream GetEula(string extension)
         {
-            get
-            {
-                return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-            }
+            return GetAsset("EULA." + CultureInfo.CurrentUICulture.TwoLetterISOLanguageName + extension) ?? GetAsset("EULA.en" + extension);
         }
 
         private static Stream GetAsset(string name)
