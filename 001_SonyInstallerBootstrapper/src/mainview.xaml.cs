@@ -9,7 +9,6 @@ namespace Sony.InstallerBootstrapper
         {
             this.InitializeComponent();
             this.Window.Title = LocalizationProvider.Get("AdvancedWelcomeEulaDlg_Title");
-            this.NextText.Content = MainViewModel.Instance().NextText;
             this.BackText.Content = LocalizationProvider.Get("WixUIBack");
             MainViewModel.Instance().ExitText = LocalizationProvider.Get("WixUICancel");
         }
