@@ -78,11 +78,13 @@ namespace Sony.InstallerBootstrapper
             else
             {
                 MainViewModel.Bootstrapper.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Copy PP failed, unknown product: " + module_path);
-                // With an unknown product, nothing is copied and the installation is not started.
+                // With an unknown product, nothing is copied and the installation is not started, so
+                // Exit is enabled to let the user leave.
+                vm.ExitEnabled = true;
                 return;
             }
 
-            string complete_folder = System.IO.Path.GetFullPath(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "..", "Local", "Sony", plugin_folder));
+            string complete_folder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Sony", plugin_folder);
             string destination_pp = System.IO.Path.Combine(complete_folder, "catalyst_pp.pdf");
             string destination_eula = System.IO.Path.Combine(complete_folder, "catalyst_eula.pdf");
 

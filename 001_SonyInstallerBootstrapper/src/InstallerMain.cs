@@ -23,6 +23,7 @@ namespace Sony.InstallerBootstrapper
             // Captured before any UI exists; every later callback marshals onto this dispatcher.
             InstallerMain.BootstrapperDispatcher = Dispatcher.CurrentDispatcher;
 
+            int exitCode = 0;
             try
             {
                 Engine.Log(LogLevel.Standard, "Initializing Multiple Start Monitor");
@@ -38,11 +39,12 @@ namespace Sony.InstallerBootstrapper
             catch (Exception ex)
             {
                 // Any startup failure is shown to the user, and the engine is still told to quit
-                // afterwards.
+                // afterwards, with the failure's code.
                 MessageBox.Show(ex.ToString());
+                exitCode = ex.HResult;
             }
             // Reached only after the dispatcher stops, either by shutdown or after an exception.
-            Engine.Quit(0);
+            Engine.Quit(exitCode);
         }
     }
 }

@@ -40,10 +40,10 @@ namespace Sony.InstallerBootstrapper
                 renderer.IsIndeterminate = true;
             }
             List<MSIMetadata> products = new List<MSIMetadata>();
-            var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Product");
-            var mgmtObjects = searcher.Get();
+            using var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Product");
+            using var mgmtObjects = searcher.Get();
 
-            MessageBox.Show("mgmtObjects.Count: " + mgmtObjects.Count.ToString());
+            MainViewModel.Bootstrapper.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "mgmtObjects.Count: " + mgmtObjects.Count.ToString());
 
             if (renderer != null)
             {
@@ -56,16 +56,16 @@ namespace Sony.InstallerBootstrapper
             // version.
             foreach (ManagementObject itm in mgmtObjects)
             {
-                // Only PackageCode is null-checked; PackageCache and the upgrade code property are
-                // assumed to be present and parseable.
+                // Only PackageCode is null-checked; PackageCache is assumed to be present. A product
+                // without a parseable upgrade code is not related.
                 if (itm != null && itm["PackageCode"] != null)
                 {
                     using (var existingDB = new Database(itm["PackageCache"].ToString(), DatabaseOpenMode.ReadOnly))
                     {
-                        if (Guid.Parse(existingDB.ExecutePropertyQuery("UpgradeCode")) == UpgradeCode)
+                        if (Guid.TryParse(existingDB.ExecutePropertyQuery("UpgradeCode"), out Guid productUpgradeCode) && productUpgradeCode == UpgradeCode)
                         {
                             products.Add(new MSIMetadata(
-                              Guid.Parse(itm["PackageCode"].ToString()),
+                              Guid.Parse(itm["IdentifyingNumber"].ToString()),
                               existingDB.ExecutePropertyQuery("ProductName"),
                               existingDB.ExecutePropertyQuery("ProductVersion"),
                               itm));

@@ -316,8 +316,10 @@ namespace Sony.InstallerBootstrapper
                     }
                     break;
 
-                // Any other launch action stops detection handling with an exception.
+                // Any other launch action stops detection handling with an exception, and the
+                // dispatcher is stopped so that Run ends.
                 default:
+                    InstallerMain.BootstrapperDispatcher.InvokeShutdown();
                     throw new InvalidOperationException($"LaunchAction {Bootstrapper.Command.Action} was not any supported value");
             }
         }
@@ -356,7 +358,7 @@ namespace Sony.InstallerBootstrapper
                         catch (Exception internalEx)
                         {
                             Bootstrapper.Engine.Log(LogLevel.Standard, $"Uninstall failure. ex:{internalEx}");
-                            Process.Start("C:\\ProgramData\\Package Cache\\" + e.BundleId + "\\Catalyst Prepare Plugin.1.2.1.75.exe", "/uninstall /quiet");
+                            Process.Start("C:\\ProgramData\\Package Cache\\" + e.BundleId + "\\Catalyst Prepare Plugin." + version + ".exe", "/uninstall /quiet");
                         }
                     }
                 }
@@ -397,13 +399,12 @@ namespace Sony.InstallerBootstrapper
             string writePath;
             if (processName.Contains("DaVinci"))
             {
-                // Going up from roaming AppData and into Local gives the local application data
-                // folder.
-                writePath = Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"..\Local\Sony\davinci_plugin\dataPfActive"));
+                // The consent file lives in the local application data folder.
+                writePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Sony\davinci_plugin\dataPfActive");
             }
             else if (processName.Contains("Premiere"))
             {
-                writePath = Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"..\Local\Sony\nle_plugin\mixpanelActive"));
+                writePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Sony\nle_plugin\mixpanelActive");
             }
             else
             {
@@ -419,8 +420,8 @@ namespace Sony.InstallerBootstrapper
             // recorded earlier.
             using (FileStream fs = File.Open(writePath, FileMode.Create, FileAccess.Write, FileShare.None))
             {
-                var charArray = MixpanelFileContent.ToCharArray();
-                fs.Write(Encoding.UTF8.GetBytes(charArray), 0, charArray.Length);
+                var bytes = Encoding.UTF8.GetBytes(MixpanelFileContent.ToCharArray());
+                fs.Write(bytes, 0, bytes.Length);
             }
             Bootstrapper.Engine.Log(LogLevel.Standard, "Saved privacy policy data");
             Bootstrapper.Engine.Log(LogLevel.Standard, "Sending install signal");
@@ -678,13 +679,23 @@ namespace Sony.InstallerBootstrapper
         }
 
         /// <summary>
-        /// Apply starts only when planning succeeded; a negative status leaves the wizard waiting.
+        /// Apply starts only when planning succeeded; after a negative status Exit is enabled, and a
+        /// silent run exits.
         /// </summary>
         private void OnPlanComplete(object sender, PlanCompleteEventArgs e)
         {
             if (e.Status >= 0)
             {
                 Bootstrapper.Engine.Apply(IntPtr.Zero);
+            }
+            else
+            {
+                Bootstrapper.Engine.Log(LogLevel.Error, $"Planning failed: {e.Status}");
+                ExitEnabled = true;
+                if (IsSilent)
+                {
+                    ExitExecute();
+                }
             }
         }
 

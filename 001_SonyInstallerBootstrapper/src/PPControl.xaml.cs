@@ -110,12 +110,11 @@ namespace Sony.InstallerBootstrapper
                 vm.MixpanelAcceptance = MixpanelAccepted;
             }
 
-            // Throws IndexOutOfRangeException on a neutral or invariant culture name with no '-',
-            // since localeName[1] then does not exist.
+            // A neutral or invariant culture name has no '-', and then no country part.
             string[] localeName = System.Globalization.CultureInfo.CurrentCulture.Name.Split(new char[] { '-' }, 2);
 
             string cultureLanguage = localeName[0];
-            string cultureCountry = localeName[1];
+            string cultureCountry = localeName.Length > 1 ? localeName[1] : string.Empty;
 
             string regionCategory = PPRegionManager.GetCategory(regionCode).ToString();
 
@@ -196,7 +195,7 @@ namespace Sony.InstallerBootstrapper
         {
             string[] localeName = System.Globalization.CultureInfo.CurrentCulture.Name.Split(new char[] { '-' }, 2);
             string cultureLanguage = localeName[0];
-            string cultureCountry = localeName[1];
+            string cultureCountry = localeName.Length > 1 ? localeName[1] : string.Empty;
             // ToString gives the enum name, lowercased here to compare with the literals below.
             string regionCategory = PPRegionManager.GetCategory(LocalizationProvider.RegionCode).ToString().ToLower();
             string culture = cultureLanguage.ToLower();
