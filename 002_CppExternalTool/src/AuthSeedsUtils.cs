@@ -169,11 +169,14 @@ public class AuthSeedsUtils
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
                 var postData = Encoding.UTF8.GetBytes(tokenArgs.ToString());
-                request.GetRequestStream().Write(postData, 0, postData.Length);
-                WebResponse response = request.GetResponse();
+                using (Stream requestStream = request.GetRequestStream())
+                {
+                    requestStream.Write(postData, 0, postData.Length);
+                }
+                using WebResponse response = request.GetResponse();
                 LOGOUT(LogType.DEBUG, "End token request for auth");
 
-                StreamReader reader = new StreamReader(response.GetResponseStream());
+                using StreamReader reader = new StreamReader(response.GetResponseStream());
                 String payload = reader.ReadToEnd();
 
                 var jss = new JavaScriptSerializer();

@@ -102,7 +102,7 @@ namespace CppExternalTool {
                     WebResponse ws = wr.GetResponse();
                     using (System.IO.Stream s = ws.GetResponseStream()) {
                         // FileStreamを作成して、ファイルに書き込む
-                        using (System.IO.FileStream fs = new System.IO.FileStream(saveFablePath, System.IO.FileMode.OpenOrCreate,
+                        using (System.IO.FileStream fs = new System.IO.FileStream(saveFablePath + ".part", System.IO.FileMode.Create,
                                                                                               System.IO.FileAccess.Write)) {
                             int readSize;
                             byte[] bytes = new byte[1024];
@@ -112,6 +112,8 @@ namespace CppExternalTool {
                         }
                     }
                     ws.Close();
+                    // Only a finished download takes the final name, so a broken one is fetched again.
+                    System.IO.File.Move(saveFablePath + ".part", saveFablePath);
                 }
                 imgPath = saveFablePath;
             } catch (Exception ex) {

@@ -85,6 +85,10 @@ namespace CppExternalTool
         /// </summary>
         private SignType m_SignType = SignType.WAKEUP_SIGN_IN;
         private ProgressWindow m_ProgressWin = null;
+        /// <summary>
+        /// Set once the process has begun to exit, so that OnClosed does not exit again.
+        /// </summary>
+        private bool m_ProcessExiting = false;
 
         /// <summary>
         /// コンストラクタ
@@ -103,6 +107,7 @@ namespace CppExternalTool
             AppDomain.CurrentDomain.ProcessExit += (s, e) =>
             {
                 MyDebugLogListener.LOGOUT(LogType.DEBUG, "Exit requested with code " + Environment.ExitCode);
+                m_ProcessExiting = true;
                 // Without Dispatcher, exceptions below could happen: [LMD-18576]
                 // System.Runtime.InteropServices.COMException (0x8001010E): The application called an interface that was marshalled for a different thread.
                 if (Application.Current != null) Application.Current.Dispatcher.Invoke(() => Close());
@@ -250,8 +255,9 @@ namespace CppExternalTool
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
-            // Closing the window always ends the process with 0, whatever the sign state.
-            Environment.Exit(0);
+            // Closing the window ends the process with 0, unless an exit with its own code is
+            // already closing it.
+            if (!m_ProcessExiting) Environment.Exit(0);
         }
 
         protected override void OnSourceInitialized(EventArgs e)
@@ -526,8 +532,8 @@ namespace CppExternalTool
             {
                 m_SigninExecStatus = false;
                 MyDebugLogListener.LOGOUT(LogType.DEBUG, "PostRequestToken done, exiting...");
-                // The finally always ends the process with 0, whether or not the token was stored.
-                Environment.Exit(0);
+                // The finally always ends the process: with 0 when the token was stored, else 1.
+                Environment.Exit(isRegistSucceeded ? 0 : 1);
             }
         }
 

@@ -305,6 +305,9 @@ namespace CppExternalTool
         /// </param>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // The progress window from Wv_Loaded goes with this one, even if no page has loaded.
+            m_ProgressWin?.Close();
+
             // Closed by the code after a dialog or the redirect: go on to the next step.
             if (m_PPWebViewClosingStatus)
             {

@@ -41,7 +41,7 @@ namespace CppExternalTool.GDPR
         public static void ProceedPpCheck(bool isSettingMode, Action<GetPpResult> completion)
         {
             // プログレスウィンドウ
-            ProgressWindow progressWin = null;
+            ProgressWindow progressWin = new ProgressWindow("");
             GetPpResult result = new GetPpResult();
 
             // The network work runs off the UI thread because the progress dialog below blocks
@@ -72,8 +72,8 @@ namespace CppExternalTool.GDPR
                 finally
                 {
                     // The finally block also runs on the early returns, so the dialog always
-                    // closes and completion always runs once, on the dialog's UI thread. It relies
-                    // on progressWin having been assigned before the task reaches this point.
+                    // closes and completion always runs once, on the dialog's UI thread. The window
+                    // is created before the task starts, so it is there however fast the task ends.
                     progressWin.Dispatcher.Invoke(() =>
                     {
                         progressWin?.Close();
@@ -87,7 +87,6 @@ namespace CppExternalTool.GDPR
 
             // ShowDialog blocks until the task's finally block closes the window, so
             // ProceedPpCheck returns only after completion has run.
-            progressWin = new ProgressWindow("");
             progressWin.ShowDialog();
         }
 
@@ -304,6 +303,7 @@ namespace CppExternalTool.GDPR
                     response = reqPp.GetResponse();
 
                     Console.WriteLine(((HttpWebResponse)response).StatusDescription);
+                    response.Close();
                 }
                 catch (System.Exception ex)
                 {
@@ -684,9 +684,9 @@ namespace CppExternalTool.GDPR
         {
             string registAppVersion = GetAgreedAppVersion();
             if (string.IsNullOrEmpty(registAppVersion)) return false;
-            // This is a prefix match. A stored "1.2" matches app version "1.2.3" but also
-            // "1.20.0".
-            return Constants.IED_APP_VERSION.StartsWith(registAppVersion);
+            // The stored major.minor must be followed by a dot: "1.2" matches app version "1.2.3"
+            // but not "1.20.0".
+            return Constants.IED_APP_VERSION.StartsWith(registAppVersion + ".");
         }
 
         public static bool Within24HourAfterNewsReceived()
