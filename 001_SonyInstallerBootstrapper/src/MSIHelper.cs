@@ -21,23 +21,23 @@ namespace Sony.InstallerBootstrapper
         /// Reads the bundle version and product code from engine variables, so the engine must be
         /// initialised first; Guid.Parse throws if the product code is not a GUID.
         /// </summary>
-        internal static void Initialize(System.Windows.Controls.ProgressBar renderer = null)
+        internal static void Initialize(System.Windows.Controls.ProgressBar progressBar = null)
         {
             ProgramVersion = MainViewModel.Bootstrapper.Engine.VersionVariables["WixBundleVersion"]; 
             ProductCode = Guid.Parse(MainViewModel.Bootstrapper.Engine.StringVariables["ProductCode"]);
             UpgradeCode = Guid.Parse("4b424698-7258-4b25-b719-a1c5c29ad1fa");
-            RelatedProducts = EnumerateRelatedProducts(UpgradeCode, renderer);
+            RelatedProducts = EnumerateRelatedProducts(UpgradeCode, progressBar);
         }
 
         /// <summary>
         /// The optional progress bar is indeterminate during the WMI query and then advances by one
         /// for each product checked.
         /// </summary>
-        public static List<MSIMetadata> EnumerateRelatedProducts(Guid upgradeCode, ProgressBar renderer = null)
+        public static List<MSIMetadata> EnumerateRelatedProducts(Guid upgradeCode, ProgressBar progressBar = null)
         {
-            if (renderer != null)
+            if (progressBar != null)
             {
-                renderer.IsIndeterminate = true;
+                progressBar.IsIndeterminate = true;
             }
             List<MSIMetadata> products = new List<MSIMetadata>();
             using var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Product");
@@ -45,11 +45,11 @@ namespace Sony.InstallerBootstrapper
 
             MainViewModel.Bootstrapper.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "mgmtObjects.Count: " + mgmtObjects.Count.ToString());
 
-            if (renderer != null)
+            if (progressBar != null)
             {
-                renderer.IsIndeterminate = false;
-                renderer.Maximum = mgmtObjects.Count;
-                renderer.Value = 0;
+                progressBar.IsIndeterminate = false;
+                progressBar.Maximum = mgmtObjects.Count;
+                progressBar.Value = 0;
             }
 
             // Each product's cached package is opened read-only to read its upgrade code, name and
@@ -72,9 +72,9 @@ namespace Sony.InstallerBootstrapper
                         }
                     }
                 }
-                if (renderer != null)
+                if (progressBar != null)
                 {
-                    renderer.Value += 1;
+                    progressBar.Value += 1;
                 }
             }
             return products;

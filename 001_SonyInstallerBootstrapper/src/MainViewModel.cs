@@ -46,7 +46,7 @@ namespace Sony.InstallerBootstrapper
 
         private string nextText = "Cancel";
         private string exitText = "Cancel";
-        private IInstallerPane __currentView;
+        private IInstallerPane currentView;
         public static Window mainWindow;
 
         internal bool IsSilent = false;
@@ -193,8 +193,7 @@ namespace Sony.InstallerBootstrapper
                             InstallerMain.BootstrapperDispatcher.Invoke(new Action(() =>
                             {
                                 instance.NextText = LocalizationProvider.Get("VerifyReadyDlgRemove");
-                                IInstallerPane nextPane = new CannotInstallControl();
-                                this.CurrentView = nextPane ?? throw new NullReferenceException("Next view pane was null");
+                                this.CurrentView = new CannotInstallControl();
                                 CurrentView.Awake();
 
                                 var w = new MainView();
@@ -212,8 +211,7 @@ namespace Sony.InstallerBootstrapper
                                 // The removal path has no download phase, so cache progress is
                                 // pinned at 100 and the bar tracks execution alone.
                                 instance.cacheProgress = 100;
-                                IInstallerPane nextPane = new UninstallWelcomeControl();
-                                this.CurrentView = nextPane ?? throw new NullReferenceException("Next view pane was null");
+                                this.CurrentView = new UninstallWelcomeControl();
                                 CurrentView.Awake();
 
                                 var w = new MainView();
@@ -229,8 +227,7 @@ namespace Sony.InstallerBootstrapper
                             Bootstrapper.Engine.Log(LogLevel.Standard, $"Old version installed. Starting version up.");
                             InstallerMain.BootstrapperDispatcher.Invoke(new Action(() =>
                             {
-                                IInstallerPane nextPane = new WelcomeControl();
-                                this.CurrentView = nextPane ?? throw new NullReferenceException("Next view pane was null");
+                                this.CurrentView = new WelcomeControl();
                                 CurrentView.Awake();
 
                                 var w = new MainView();
@@ -251,8 +248,7 @@ namespace Sony.InstallerBootstrapper
                             InstallerMain.BootstrapperDispatcher.Invoke(new Action(() =>
                             {
                                 instance.cacheProgress = 100;
-                                IInstallerPane nextPane = new UninstallWelcomeControl();
-                                this.CurrentView = nextPane ?? throw new NullReferenceException("Next view pane was null");
+                                this.CurrentView = new UninstallWelcomeControl();
                                 CurrentView.Awake();
 
                                 var w = new MainView();
@@ -268,8 +264,7 @@ namespace Sony.InstallerBootstrapper
                             IsInstallAction = true;
                             InstallerMain.BootstrapperDispatcher.Invoke(new Action(() =>
                             {
-                                IInstallerPane nextPane = new WelcomeControl();
-                                this.CurrentView = nextPane ?? throw new NullReferenceException("Next view pane was null");
+                                this.CurrentView = new WelcomeControl();
                                 CurrentView.Awake();
 
                                 var w = new MainView();
@@ -303,8 +298,7 @@ namespace Sony.InstallerBootstrapper
                         InstallerMain.BootstrapperDispatcher.Invoke(new Action(() =>
                         {
                             instance.cacheProgress = 100;
-                            IInstallerPane nextPane = new UninstallWelcomeControl();
-                            this.CurrentView = nextPane ?? throw new NullReferenceException("Next view pane was null");
+                            this.CurrentView = new UninstallWelcomeControl();
                             CurrentView.Awake();
 
                             var w = new MainView();
@@ -375,11 +369,11 @@ namespace Sony.InstallerBootstrapper
         /// </summary>
         public IInstallerPane CurrentView
         {
-            get => __currentView;
+            get => currentView;
             set
             {
-               __currentView = value;
-               uiContent = __currentView.AsUserControl();
+               currentView = value;
+               uiContent = currentView.AsUserControl();
 
                RaisePropertyChanged(nameof(CurrentView));
                RaisePropertyChanged(nameof(UIContent));
@@ -447,8 +441,7 @@ namespace Sony.InstallerBootstrapper
                 InstallerMain.BootstrapperDispatcher.Invoke(new Action(() =>
                 {
                     Bootstrapper.Engine.Log(LogLevel.Standard, "Sending control change to dispatcher...");
-                    IInstallerPane nextPane = new InstallDoneControl();
-                    this.CurrentView = nextPane ?? throw new NullReferenceException("Next view pane was null");
+                    this.CurrentView = new InstallDoneControl();
                     CurrentView.Awake();
                 }));
 

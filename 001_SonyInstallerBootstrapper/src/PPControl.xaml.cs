@@ -80,7 +80,7 @@ namespace Sony.InstallerBootstrapper
             PPRegionManager.RegionCategory rc = PPRegionManager.GetCategory(regionCode);
 
             // Set initial value defaultPrivacyCheck after getting information from scheme.csv
-            defaultPrivacyCheck = PPRegionManager.DefaultprivacypolicyCheckbox(rc);
+            defaultPrivacyCheck = PPRegionManager.DefaultPrivacyPolicyCheckbox(rc);
 
             // This code block is important in Update/Modify changes. State of privacypolicy checked wasn't remembered.
             if (!vm.DefaultCheckState && !PPAccepted && defaultPrivacyCheck)
@@ -110,11 +110,9 @@ namespace Sony.InstallerBootstrapper
                 vm.MixpanelAcceptance = MixpanelAccepted;
             }
 
-            // A neutral or invariant culture name has no '-', and then no country part.
             string[] localeName = System.Globalization.CultureInfo.CurrentCulture.Name.Split(new char[] { '-' }, 2);
 
             string cultureLanguage = localeName[0];
-            string cultureCountry = localeName.Length > 1 ? localeName[1] : string.Empty;
 
             string regionCategory = PPRegionManager.GetCategory(regionCode).ToString();
 
@@ -195,7 +193,6 @@ namespace Sony.InstallerBootstrapper
         {
             string[] localeName = System.Globalization.CultureInfo.CurrentCulture.Name.Split(new char[] { '-' }, 2);
             string cultureLanguage = localeName[0];
-            string cultureCountry = localeName.Length > 1 ? localeName[1] : string.Empty;
             // ToString gives the enum name, lowercased here to compare with the literals below.
             string regionCategory = PPRegionManager.GetCategory(LocalizationProvider.RegionCode).ToString().ToLower();
             string culture = cultureLanguage.ToLower();
@@ -226,7 +223,7 @@ namespace Sony.InstallerBootstrapper
          */
         class PPRegionManager
         {
-            private static Dictionary<string, RegionCategory> __scheme = null;
+            private static Dictionary<string, RegionCategory> scheme = null;
 
             /// <summary>
             /// Lazily parsed once from the embedded scheme.csv and then cached for the process
@@ -236,7 +233,7 @@ namespace Sony.InstallerBootstrapper
             {
                 get
                 {
-                    if (__scheme == null)
+                    if (scheme == null)
                     {
                         MainViewModel.Bootstrapper.Engine.Log(LogLevel.Standard, "Populating Schemes");
                         var memoryStream = new MemoryStream();
@@ -246,7 +243,7 @@ namespace Sony.InstallerBootstrapper
                         // CopyTo leaves the position at the end; without rewinding the parser
                         // would see no data.
                         memoryStream.Seek(0, SeekOrigin.Begin); // Reset stream position
-                        __scheme =
+                        scheme =
                             new Dictionary<string, RegionCategory>();
                         using (Microsoft.VisualBasic.FileIO.TextFieldParser parser = new Microsoft.VisualBasic.FileIO.TextFieldParser(
                                 memoryStream))
@@ -274,7 +271,7 @@ namespace Sony.InstallerBootstrapper
                                 string value = fields[1].ToUpper();
                                 MainViewModel.Bootstrapper.Engine.Log(LogLevel.Standard,
                                     "Processing '" + key + "'/'" + value + "'");
-                                if (__scheme.ContainsKey(key))
+                                if (scheme.ContainsKey(key))
                                 {
                                     MainViewModel.Bootstrapper.Engine.Log(LogLevel.Standard,
                                         "Warning: Duplicate key \"" + key +
@@ -300,12 +297,12 @@ namespace Sony.InstallerBootstrapper
 
                                 // Indexer assignment lets a later duplicate row replace the
                                 // earlier one instead of throwing.
-                                __scheme[key] = rcategory;
+                                scheme[key] = rcategory;
                             }
                         }
                     }
 
-                    return __scheme;
+                    return scheme;
                 }
             }
 
@@ -358,7 +355,7 @@ namespace Sony.InstallerBootstrapper
             /// <summary>
             /// Every category yields false, so the default-check block in Awake never fires.
             /// </summary>
-            public static bool DefaultprivacypolicyCheckbox(RegionCategory rc)
+            public static bool DefaultPrivacyPolicyCheckbox(RegionCategory rc)
             {
                 switch (rc)
                 {
