@@ -133,13 +133,13 @@ public class AuthSeedsUtils
 
     public bool HandleAuthorizationRedirect(string url)
     {
-        Uri phstsUri = new Uri(url);
-        NameValueCollection args = HttpUtility.ParseQueryString(phstsUri.Query);
+        Uri redirectUri = new Uri(url);
+        NameValueCollection args = HttpUtility.ParseQueryString(redirectUri.Query);
 
-        String _authToken = args["code"];
+        String authCode = args["code"];
 
         // A redirect without a code, for example an error reply, falls through and returns false.
-        if (_authToken != null)
+        if (authCode != null)
         {
             String returnedState = args["state"];
             // The state must be set, present in the reply and an exact ordinal match; a missing
@@ -158,7 +158,7 @@ public class AuthSeedsUtils
                 var now = DateTimeOffset.Now.ToUnixTimeSeconds() * 1000;
 
                 NameValueCollection tokenArgs = HttpUtility.ParseQueryString(String.Empty);
-                tokenArgs.Add("code", _authToken);
+                tokenArgs.Add("code", authCode);
                 tokenArgs.Add("client_id", _clientId);
                 tokenArgs.Add("grant_type", "authorization_code");
                 tokenArgs.Add("code_verifier", _codeVerifier);

@@ -32,7 +32,7 @@ namespace CppExternalTool {
 
 
         // Get database full path.
-        private static string GetDataBasePathString() {
+        private static string GetDataBaseConnectionString() {
             // データベースの格納ディレクトリーパスを生成する。
             string dataBaseDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                                               Constants.IED_DB_DIR);
@@ -55,7 +55,7 @@ namespace CppExternalTool {
         public static void CreateDataBase() {
             // Safe to call on every start: the table is created only when it is missing, and
             // existing rows are left untouched.
-            using (SQLiteConnection connection = new SQLiteConnection(GetDataBasePathString())) {
+            using (SQLiteConnection connection = new SQLiteConnection(GetDataBaseConnectionString())) {
                 connection.Open();
                 using (SQLiteCommand command = connection.CreateCommand()) {
                     // GUID is the primary key, so inserting a GUID that already exists fails.
@@ -94,15 +94,15 @@ namespace CppExternalTool {
                 } else {
                     fileNameStr = guid + ".png";
                 }
-                string saveFablePath = localImageDir2 + fileNameStr;
+                string saveFilePath = localImageDir2 + fileNameStr;
                 // An existing file with the same name is reused without downloading again. Two
                 // URLs that end in the same name share one local file.
-                if (!System.IO.File.Exists(saveFablePath)) {
+                if (!System.IO.File.Exists(saveFilePath)) {
                     WebRequest wr = WebRequest.Create(url);
                     WebResponse ws = wr.GetResponse();
                     using (System.IO.Stream s = ws.GetResponseStream()) {
                         // FileStreamを作成して、ファイルに書き込む
-                        using (System.IO.FileStream fs = new System.IO.FileStream(saveFablePath + ".part", System.IO.FileMode.Create,
+                        using (System.IO.FileStream fs = new System.IO.FileStream(saveFilePath + ".part", System.IO.FileMode.Create,
                                                                                               System.IO.FileAccess.Write)) {
                             int readSize;
                             byte[] bytes = new byte[1024];
@@ -113,9 +113,9 @@ namespace CppExternalTool {
                     }
                     ws.Close();
                     // Only a finished download takes the final name, so a broken one is fetched again.
-                    System.IO.File.Move(saveFablePath + ".part", saveFablePath);
+                    System.IO.File.Move(saveFilePath + ".part", saveFilePath);
                 }
-                imgPath = saveFablePath;
+                imgPath = saveFilePath;
             } catch (Exception ex) {
                 System.Console.WriteLine(ex.Message);
                 MyDebugLogListener.LOGOUT(LogType.ERROR, ex.Message);
@@ -331,13 +331,13 @@ namespace CppExternalTool {
             String langCode = System.Globalization.CultureInfo.CurrentUICulture.Name;
             langCode = langCode.ToLower();
             // Second priority : Bundle configuration
-            String reginCode = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+            String languageCode = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
             if (langCode == "zh-cn") {
-                reginCode = "zh-hans";
+                languageCode = "zh-hans";
             } else if (langCode == "zh-tw") {
-                reginCode = "zh-hant";
+                languageCode = "zh-hant";
             }
-            return reginCode;
+            return languageCode;
         }
 
         // Get user profile with the access token
@@ -564,21 +564,21 @@ namespace CppExternalTool {
             //カウントの初期値
             int count = 1;
             //値を受け取る
-            object count1 = null;
+            object storedCount = null;
 
 
             try {
                 //カウント値の読み込み
-                count1 = Registry.GetValue(Constants.IED_REG_PATH_IEDCLIENT, key, null);
+                storedCount = Registry.GetValue(Constants.IED_REG_PATH_IEDCLIENT, key, null);
             } catch (Exception e) {
                 //エラー出力
                 Console.WriteLine(e.Message);
                 MyDebugLogListener.LOGOUT(LogType.ERROR, e.Message);
             } finally {
                 //値があれば
-                if (count1 != null) {
+                if (storedCount != null) {
                     //値を変換してカウントを増やす
-                    count = Convert.ToInt32(count1);
+                    count = Convert.ToInt32(storedCount);
                     count++;
                 }
                 //設定

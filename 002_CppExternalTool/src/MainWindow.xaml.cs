@@ -353,7 +353,7 @@ namespace CppExternalTool
                 string device_type = "pc";
 
                 //Create signin URI
-                string uri0 = signin_url
+                string signin_full_url = signin_url
                             + "?lang=" + lang
                             + "&country=" + reg_country
                             + "&app_type=" + app_type                            
@@ -366,7 +366,7 @@ namespace CppExternalTool
                 // the log.
                 MyDebugLogListener.LOGOUT(LogType.DEBUG, "Sign in url: " + signin_url);
 
-                wv.Source = new Uri(uri0);
+                wv.Source = new Uri(signin_full_url);
 
             }
             catch (Exception ex)
@@ -817,7 +817,7 @@ namespace CppExternalTool
     /// </summary>
     public class MyDebugLogListener{
         
-        private static string GetDataBasePathString()
+        private static string GetLogFolderPath()
         {
             const string APP_NAME = @"davinci_plugin";
 
@@ -849,14 +849,14 @@ namespace CppExternalTool
                 System.DateTime cnow = System.DateTime.Now;
                 string sdate = cnow.ToString("yyyyMMdd");
 
-                string pathDB = GetDataBasePathString();
+                string logFolder = GetLogFolderPath();
                 // One file per local calendar day; later runs on the same day write to that day's
                 // file.
-                string file_neme = pathDB + @"\" + sdate + ".log";
+                string file_name = logFolder + @"\" + sdate + ".log";
 
                 // TextWriterTraceListener opens the file by name, so a file locked by another run
                 // makes Initialize fail.
-                myListener = new TextWriterTraceListener(file_neme);
+                myListener = new TextWriterTraceListener(file_name);
                 string text_w = cnow.ToString() + @" ========================== APPLICATION START ==========================";
                 myListener.WriteLine(text_w);
                 myListener.Flush();

@@ -28,7 +28,7 @@ namespace CppExternalTool {
         /// </summary>
         private static SQLiteParameter[] CreateInsertParams(
                                             string guid, string cat, string title, string desc, string url,
-                                             string imgUrl, string icon, string date, string forcibly, string showForce, int readFlag, int deleteFla) {
+                                             string imgUrl, string icon, string date, string forcibly, string showForce, int readFlag, int deleteFlag) {
 
             var result = new List<SQLiteParameter>();
             result.Add(new SQLiteParameter("@guid", guid));
@@ -42,7 +42,7 @@ namespace CppExternalTool {
             result.Add(new SQLiteParameter("@forcibly", forcibly));
             result.Add(new SQLiteParameter("@showForce", showForce));
             result.Add(new SQLiteParameter("@readFlag", readFlag));
-            result.Add(new SQLiteParameter("@deleteFlag", deleteFla));
+            result.Add(new SQLiteParameter("@deleteFlag", deleteFlag));
 
             return result.ToArray();
         }

@@ -101,7 +101,7 @@ namespace CppExternalTool.GDPR
             // the server looks it up by user ID.
             if (!CommonFunction.CheckSignin())
             {
-                return GetPpInfNoAuth(_is_setting_mode);
+                return GetPpInfoNoAuth(_is_setting_mode);
             }
             else
             {
@@ -117,7 +117,7 @@ namespace CppExternalTool.GDPR
             // is used instead.
             if (string.IsNullOrEmpty(reqUrl))
             {
-                return GetPpInfNoAuth(_is_setting_mode);
+                return GetPpInfoNoAuth(_is_setting_mode);
             }
 
             // The access token comes from the sign-in registry entry and goes into the
@@ -184,7 +184,7 @@ namespace CppExternalTool.GDPR
             return reqUrl;
         }
 
-        private static PpInfo GetPpInfNoAuth(bool _is_setting_mode)
+        private static PpInfo GetPpInfoNoAuth(bool _is_setting_mode)
         {
             string reqUrl = CreateGetPpUrlNoAuth(_is_setting_mode);
 
