@@ -164,7 +164,7 @@ public class AuthSeedsUtils
                 tokenArgs.Add("code_verifier", _codeVerifier);
                 tokenArgs.Add("redirect_uri", kRedirectUri);
 
-                WebRequest request = (WebRequest)WebRequest.Create(_authBaseUri + "token");
+                WebRequest request = WebRequest.Create(_authBaseUri + "token");
                 LOGOUT(LogType.DEBUG, " url: " + request.RequestUri.ToString());
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";

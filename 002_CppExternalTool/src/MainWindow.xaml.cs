@@ -642,9 +642,6 @@ namespace CppExternalTool
             MyDebugLogListener.LOGOUT(LogType.DEBUG, "Navigation to '" + (strURL.Contains("?") ? strURL.Substring(0, strURL.IndexOf('?')) : strURL) +
                 "' Completed, Status: " + e.HttpStatusCode);
 
-            bool blWebError = e.IsSuccess;
-
-            bool isRegistSucceeded = false;
             try
             {
                 if ((SignType.SIGN_IN == m_SignType) || (SignType.WAKEUP_SIGN_IN == m_SignType))

@@ -254,8 +254,6 @@ namespace CppExternalTool
                     GdprUtils.RegistIsUpdateNeededAtNotify(false);
                 }
 
-                Task.Run((Action)(() => {
-                }));
                 // Cancel the navigation, then close, so the redirect page is never shown.
                 e.Cancel = true;
                 CloseWindow();
@@ -271,9 +269,7 @@ namespace CppExternalTool
 
            // The progress window opened in Wv_Loaded closes on the first page load.
            m_ProgressWin?.Close();
-            string uristr = e.Uri.ToString();
             bool navigationFlag = e.IsNavigationInitiator;
-            WebExceptionStatus status = WebExceptionStatus.UnknownError;
             // Navigations this browser did not start are only logged.
             if( navigationFlag == false )
             {

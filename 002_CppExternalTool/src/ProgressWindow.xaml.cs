@@ -48,7 +48,7 @@ namespace CppExternalTool{
 			int oldStyle = GetWindowLong(hwnd, GWL_STYLE);
 
 			//閉じるボタン無効
-			oldStyle &= ~(int)WS_SYSMENU;
+			oldStyle &= ~WS_SYSMENU;
 
 			SetWindowLong(hwnd, GWL_STYLE, oldStyle);
 		}

@@ -276,7 +276,6 @@ namespace CppExternalTool.GDPR
                     }
                     string userId = userProfile.User_id;
 
-                    string path = Constants.GetMdcimPpHost() + string.Format(Constants.WEB_API_PP_STATUS, userId);
                     // pp認証URLを生成
                     string reqUrl = Constants.GetMdcimPpHost() +
                         string.Format(Constants.WEB_API_PP_STATUS, userId);
@@ -293,7 +292,7 @@ namespace CppExternalTool.GDPR
                     // Encoding.ASCII turns any non-ASCII character in the body into '?'.
                     // ContentLength must equal the byte count written below.
                     byte[] bytes = Encoding.ASCII.GetBytes(bodyJson);
-                    reqPp.ContentLength = (long)bytes.Length;
+                    reqPp.ContentLength = bytes.Length;
 
                     WebResponse response;
                     using (Stream stream = reqPp.GetRequestStream())
