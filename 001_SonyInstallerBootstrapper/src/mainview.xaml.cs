@@ -9,7 +9,7 @@ namespace Sony.InstallerBootstrapper
         {
             this.InitializeComponent();
             this.Window.Title = LocalizationProvider.Get("AdvancedWelcomeEulaDlg_Title");
-            this.BackText.Content = LocalizationProvider.Get("WixUIBack");
+            this.BackButton.Content = LocalizationProvider.Get("WixUIBack");
             MainViewModel.Instance().ExitText = LocalizationProvider.Get("WixUICancel");
         }
 
