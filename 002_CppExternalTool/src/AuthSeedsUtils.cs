@@ -131,6 +131,23 @@ public class AuthSeedsUtils
         public string scope { get; set; }
     }
 
+    /// <summary>
+    /// POSTs the arguments as a form to a path of the auth server and returns its response.
+    /// </summary>
+    private WebResponse PostForm(string path, NameValueCollection args)
+    {
+        WebRequest request = WebRequest.Create(_authBaseUri + path);
+        LOGOUT(LogType.DEBUG, " url: " + request.RequestUri.ToString());
+        request.Method = "POST";
+        request.ContentType = "application/x-www-form-urlencoded";
+        var postData = Encoding.UTF8.GetBytes(args.ToString());
+        using (Stream requestStream = request.GetRequestStream())
+        {
+            requestStream.Write(postData, 0, postData.Length);
+        }
+        return request.GetResponse();
+    }
+
     public bool HandleAuthorizationRedirect(string url)
     {
         Uri redirectUri = new Uri(url);
@@ -164,16 +181,7 @@ public class AuthSeedsUtils
                 tokenArgs.Add("code_verifier", _codeVerifier);
                 tokenArgs.Add("redirect_uri", kRedirectUri);
 
-                WebRequest request = WebRequest.Create(_authBaseUri + "token");
-                LOGOUT(LogType.DEBUG, " url: " + request.RequestUri.ToString());
-                request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
-                var postData = Encoding.UTF8.GetBytes(tokenArgs.ToString());
-                using (Stream requestStream = request.GetRequestStream())
-                {
-                    requestStream.Write(postData, 0, postData.Length);
-                }
-                using WebResponse response = request.GetResponse();
+                using WebResponse response = PostForm("token", tokenArgs);
                 LOGOUT(LogType.DEBUG, "End token request for auth");
 
                 using StreamReader reader = new StreamReader(response.GetResponseStream());
@@ -232,16 +240,7 @@ public class AuthSeedsUtils
             revokeArgs.Add("token", CommonFunction.GetTokens().Refresh_token);
             revokeArgs.Add("client_id", _clientId);
 
-            WebRequest request = WebRequest.Create(_authBaseUri + "revoke");
-            LOGOUT(LogType.DEBUG, " url: " + request.RequestUri.ToString());
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            var postData = Encoding.UTF8.GetBytes(revokeArgs.ToString());
-            using (Stream requestStream = request.GetRequestStream())
-            {
-                requestStream.Write(postData, 0, postData.Length);
-            }
-            request.GetResponse().Close();
+            PostForm("revoke", revokeArgs).Close();
             LOGOUT(LogType.DEBUG, "End token revoke");
 
             CommonFunction.ClearTokens();
